@@ -15,6 +15,11 @@ namespace Torrimex.Navsuite.NMEAConfiguration.Example
 
             NMEACfg nmeaCfg = new NMEACfg();
             CfgSetting setting = nmeaCfg.Cfg;
+            if (setting == null)
+            {
+                Console.WriteLine("No configuration was read from the box");
+                return;
+            }
             Console.WriteLine("Read port " + setting.PortNumber + ": " + EnabledSentences(setting));
 
             if (args.Length > 0)

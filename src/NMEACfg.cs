@@ -174,6 +174,12 @@ namespace Torrimex.Navsuite.NMEAConfiguration
             int iEnd = m.Index;
             int iLen = iEnd - iStart;
             string baudSegment = existingSetting.Substring(iStart, iLen);
+            if (baudSegment == string.Empty)
+            {
+                // the stored configuration has nothing to replace, as when the VNIB could not be read
+                TraceLogFilter.Default.WriteLine(TraceLevel.Error, "Error - Failed to update NMEACfg on Vnib");
+                return;
+            }
 
             // Every copy of the old baud text is replaced, not only the first one.
             existing.Replace(baudSegment, newSetting);
@@ -212,6 +218,12 @@ namespace Torrimex.Navsuite.NMEAConfiguration
             int iEnd = m.Index;
             int iLen = iEnd - iStart;
             string cfgSegment = existingSetting.Substring(iStart, iLen);
+            if (cfgSegment == string.Empty)
+            {
+                // the stored configuration has nothing to replace, as when the VNIB could not be read
+                TraceLogFilter.Default.WriteLine(TraceLevel.Error, "Error - Failed to update NMEACfg on Vnib");
+                return;
+            }
 
             // if all checkboxes are unchecked
             if (newSetting == string.Empty)
@@ -247,7 +259,7 @@ namespace Torrimex.Navsuite.NMEAConfiguration
         private string SendPacketToVnib(string settingToSend, int portNumber)
         {
             // Only one datagram is read back, so a reply must fit in one packet of at most 20000
-            // bytes. ReceiveFrom blocks with no timeout set.
+            // bytes. ReceiveFrom gives up after five seconds, and the caller then gets an empty string.
             Socket sock = null;
             string outcome = string.Empty;
 
@@ -255,6 +267,7 @@ namespace Torrimex.Navsuite.NMEAConfiguration
             {
                 // Open a packet (async) socket
                 sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                sock.ReceiveTimeout = 5000;
 
                 // Accept connections on any interface 
                 sock.Bind(new IPEndPoint(IPAddress.Any, 0));

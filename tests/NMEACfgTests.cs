@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Torrimex.Navsuite.Vnib;
 using Xunit;
@@ -41,6 +42,17 @@ namespace Torrimex.Navsuite.NMEAConfiguration.Tests
                 Assert.Equal(5, nmeaCfg.Cfg.PortNumber);
                 Assert.Equal(new[] { "APB_M", "BWC", "GLL", "RMB", "RMC", "VTG", "XTE" }, EnabledSentences(nmeaCfg.Cfg));
             }
+        }
+
+        [Fact]
+        public void AnUnreachableBoxGivesNoCfgAndUpdatesDoNotThrow()
+        {
+            NMEACfg nmeaCfg = null;
+            Assert.True(Task.Run(() => nmeaCfg = new NMEACfg()).Wait(TimeSpan.FromSeconds(60)));
+            Assert.Null(nmeaCfg.Cfg);
+
+            nmeaCfg.Cfg = new CfgSetting(1);
+            nmeaCfg.BaudRate = 9600;
         }
 
         [Fact]
