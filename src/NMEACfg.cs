@@ -281,9 +281,8 @@ namespace Torrimex.Navsuite.NMEAConfiguration
                 sock.SendTo(Encoding.ASCII.GetBytes(settingToSend.Trim()), receiver);
                 byte[] buffer = new byte[20000];
                 //The EndPoint object will become the origin host when the packet is received from the server.
-                IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint tmpRemote = (EndPoint)sender;
-                int bytesReceived = sock.ReceiveFrom(buffer, ref tmpRemote);
+                EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                int bytesReceived = sock.ReceiveFrom(buffer, ref sender);
                 ASCIIEncoding unicode = new ASCIIEncoding();
                 outcome = unicode.GetString(buffer, 0, bytesReceived);
 
