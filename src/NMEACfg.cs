@@ -283,8 +283,7 @@ namespace Torrimex.Navsuite.NMEAConfiguration
                 //The EndPoint object will become the origin host when the packet is received from the server.
                 EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
                 int bytesReceived = sock.ReceiveFrom(buffer, ref sender);
-                ASCIIEncoding unicode = new ASCIIEncoding();
-                outcome = unicode.GetString(buffer, 0, bytesReceived);
+                outcome = Encoding.ASCII.GetString(buffer, 0, bytesReceived);
 
             }
             catch (Exception exception)
