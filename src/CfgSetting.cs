@@ -56,13 +56,13 @@ namespace Torrimex.Navsuite.NMEAConfiguration
 
             // Every sentence named in NMEASentences starts disabled (0), so the dictionary always
             // holds one key per enum member and lookups by enum name never miss.
-            String[] values = Enum.GetNames(typeof(NMEASentences));
-            foreach (string value in values)
+            String[] names = Enum.GetNames(typeof(NMEASentences));
+            foreach (string name in names)
             {
                 // Keys are the enum names as written, so APB_M and APB_T are separate entries;
                 // ParseConfigObject only sets a key that already exists here, which means sentence
                 // ids outside the enum are ignored.
-                _SentenceSettings.Add(value, 0);
+                _SentenceSettings.Add(name, 0);
             }
         }
 
